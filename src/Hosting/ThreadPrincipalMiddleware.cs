@@ -1,0 +1,23 @@
+using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+namespace Lordetro.Em2s.Application.Foundation.Hosting
+{
+    internal class ThreadPrincipalMiddleware
+    {
+        private readonly RequestDelegate next;
+
+        public ThreadPrincipalMiddleware(RequestDelegate next)
+        {
+            this.next = next;
+        }
+
+        public Task InvokeAsync(HttpContext context)
+        {
+            Thread.CurrentPrincipal = (IPrincipal)context.User;
+            return next.Invoke(context);
+        }
+    }
+}
