@@ -8,6 +8,7 @@ using FendaVia.Em2s.Runtime;
 using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
 using Lordetro.Em2s.Application.Foundation.Core;
 using Lordetro.Em2s.Application.Modularity;
+using IServiceProvider = System.IServiceProvider;
 
 namespace Lordetro.Em2s.Application.Foundation.Modularity;
 

@@ -83,6 +83,7 @@ using Lordetro.Em2s.Application.Modularity;
 using Lordetro.Em2s.Application.Modularity.Web;
 using Lordetro.Em2s.Application.SignalR;
 using Lordetro.Em2s.Configuration.Services;
+using Lordetro.Em2s.Configuration.Services.ConfigurationTree;
 using Lordetro.Em2s.Identity;
 using SerilogTraceListener;
 using FeatureManagementConstants = FendaVia.Em2s.FeatureManagementConstants;
@@ -809,6 +810,9 @@ namespace Lordetro.Em2s.Application.Foundation
             services.AddSingleton<IConfigurationRepositoryEntitySavingContextFactory, ConfigurationRepositoryEntitySavingContextFactory>();
             services.AddSingleton<IConfigurationRepositoryEntityCreationContextFactory, ConfigurationRepositoryEntityCreationContextFactory>();
             services.AddSingleton<IMetadataApplication, RuntimeExecutionApplication>();
+            services.AddSingleton<IConfigurationRepositoriesFactory, ConfigurationRepositoriesFactory>();
+            services.AddSingleton<IFormMetadataService, FormMetadataService>();
+            services.AddSingleton<IConfigurationTreeService, ConfigurationTreeService>();
 
             services.AddSingleton(new ConfigurationApplicationConfiguration());
             return services;

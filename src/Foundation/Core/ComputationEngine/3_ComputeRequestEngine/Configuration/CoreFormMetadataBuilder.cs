@@ -277,7 +277,7 @@ namespace Lordetro.Em2s.Application.Foundation.Core.Configuration
 
         private void ConfigureExperimentalComputeMethods(IFormMetadataService service)
         {
-            featureManager.IfFeatureIsEnabled(ComputeMethodsFeature.ExperimentalCalculationMethods, () =>
+            featureManager.IfFeatureIsEnabled(ComputeMethodsFeature.ComputeMethodsExperimental, () =>
             {
                 _ = service.ForType<PeriodicAggregationWithResetComputeMethod>()
                           .Show(p => p.ResetTimeSeries)
