@@ -10,16 +10,26 @@ using Lordetro.Em2s.Configuration.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Lordetro.Em2s.TestModule;
 
-/// <summary>A module loaded from its folder: one controller and one federated bundle.</summary>
+/// <summary>A module loaded from its folder: controllers, a hub that needs a user and one federated bundle.</summary>
 [ApplicationModule("TestModule")]
 public class TestModule : ModuleBase
 {
     protected override void OnPreConfigurePipeline(IApplicationBuilder builder) =>
         builder.ApplicationServices.GetRequiredService<IFederatedModulesManifestProvider>().Register(new FederatedModuleBundle { RemoteName = "testModule" });
+
+    protected override void OnMapEndpoints(IEndpointRouteBuilder builder) => builder.MapHub<UserHub>("hubs/test-module.user");
+}
+
+[Authorize]
+public class UserHub : Hub
+{
+    public string WhoAmI() => Context.User?.Identity?.Name;
 }
 
 [ApiController]
