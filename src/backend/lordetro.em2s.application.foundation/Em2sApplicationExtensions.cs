@@ -637,10 +637,10 @@ namespace Lordetro.Em2s.Application.Foundation
                                                                                 {
                                                                                     Proxy = new WebProxy(globalProxyOptions.Host, globalProxyOptions.Port)
                                                                                             {
-                                                                                                BypassProxyOnLocal = false
+                                                                                                BypassProxyOnLocal = false,
+                                                                                                Credentials = new NetworkCredential(globalProxyOptions.User, globalProxyOptions.Password)
                                                                                             },
-                                                                                    UseProxy = true,
-                                                                                    Credentials = new NetworkCredential(globalProxyOptions.User, globalProxyOptions.Password)
+                                                                                    UseProxy = true
                                                                                 };
                                                                      });
             }
