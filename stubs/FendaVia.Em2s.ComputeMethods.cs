@@ -3,7 +3,7 @@ using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.ComputeMethods;
 
-public enum ComputeMethodsFeature { ComputeMethodsExperimental, ExperimentalCalculationMethods }
+public enum ComputeMethodsFeature { ComputeMethodsExperimental }
 
 public interface IMethodWithPreviousValueExtension { bool ExtendPreviousValue { get; set; } }
 

@@ -137,19 +137,12 @@ public class LocalizableString
 {
     private readonly Func<string> getValue;
 
-    private LocalizableString(Func<string> getValue, string resourceName)
-    {
-        this.getValue = getValue;
-        ResourceName = resourceName;
-    }
-
-    public string ResourceName { get; }
+    private LocalizableString(Func<string> getValue) => this.getValue = getValue;
 
     // The expression is kept compiled and read on each ToString(), so the text follows the current UI culture.
     public static LocalizableString FromResource(Expression<Func<string>> resource)
     {
-        ArgumentNullException.ThrowIfNull(resource);
-        return new LocalizableString(resource.Compile(), (resource.Body as MemberExpression)?.Member.Name);
+        return new LocalizableString(resource.Compile());
     }
 
     public override string ToString() => getValue();
@@ -174,7 +167,6 @@ public static class TraceSourceExtensions
 
     public static void RegisterTraceSourceCreationHandler(Action<TraceSource> handler)
     {
-        ArgumentNullException.ThrowIfNull(handler);
         lock (CreationHandlers)
             CreationHandlers.Add(handler);
     }

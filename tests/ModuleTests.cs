@@ -1,4 +1,6 @@
 using System.Net;
+using FendaVia.Em2s.Runtime.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Lordetro.Em2s.Application.Foundation.Tests;
 
@@ -46,5 +48,18 @@ public class ModuleTests
         await using var host = await Em2sTestHost.StartWithModulesAsync("TestModule");
 
         Assert.Equal(HttpStatusCode.Forbidden, (await host.GetAsync("api/test-module/licensed")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Start_options_reach_the_services_and_the_runtime_options()
+    {
+        var options = ApplicationStartOptions.Create(["--urls", "http://127.0.0.1:0"], blockUntilApplicationShutDown: false)
+            .ConfigureServices(services => services.AddSingleton(new Uri("http://extra.test/")))
+            .ConfigureEm2SRuntimeOptions(runtime => runtime.ConfigureRuntime(configuration => configuration.ApplicationName = "Custom"));
+        using var host = await Em2sApplication.StartAsync<Em2sStartup>(options);
+
+        Assert.Equal("http://extra.test/", host.Services.GetRequiredService<Uri>().ToString());
+        Assert.Equal("Custom", host.Services.GetRequiredService<Em2sRuntimeConfiguration>().ApplicationName);
+        await host.StopAsync();
     }
 }

@@ -29,7 +29,6 @@ public class ConfigurationTreeService : IConfigurationTreeService
 
     public void AddNode(ConfigurationTreeNode node, Guid? parentId = null)
     {
-        ArgumentNullException.ThrowIfNull(node);
         node.ParentId = parentId;
         nodes.Add(node);
     }

@@ -50,7 +50,6 @@ public class FormMetadataService : IFormMetadataService
 
     public BaseFormMetadataBuilder ForType(Type type)
     {
-        ArgumentNullException.ThrowIfNull(type);
         if (!types.TryGetValue(type, out var builder))
         {
             builder = (BaseFormMetadataBuilder)Activator.CreateInstance(typeof(FormMetadataBuilder<>).MakeGenericType(type), nonPublic: true)!;
@@ -61,7 +60,6 @@ public class FormMetadataService : IFormMetadataService
 
     public void CheckRequiredObject(IModelMetadata modelMetadata)
     {
-        ArgumentNullException.ThrowIfNull(modelMetadata);
         foreach (var builder in types.Values)
         {
             foreach (var field in builder.Fields.Where(f => f.Visible && f.Required))
@@ -80,7 +78,7 @@ public class FormMetadataService : IFormMetadataService
 
     private static bool HasConcreteType(TypeMetadataBase typeMetadata) =>
         typeMetadata.ClrType is { IsClass: true, IsAbstract: false }
-        || (typeMetadata.DerivedTypes?.Any(HasConcreteType) ?? false);
+        || typeMetadata.DerivedTypes.Any(HasConcreteType);
 }
 
 public class BaseFormMetadataBuilder
@@ -120,16 +118,10 @@ public class BaseFormMetadataBuilder
 
     protected void BeginGroupCore(string name, bool collapsed) => groups.Add(new FormGroup(name, collapsed));
 
-    protected void EndGroupCore()
-    {
-        if (groups.Count == 0)
-            throw new InvalidOperationException($"EndGroup called without a matching BeginGroup for type '{Type.Name}'.");
-        groups.RemoveAt(groups.Count - 1);
-    }
+    protected void EndGroupCore() => groups.RemoveAt(groups.Count - 1);
 
     protected void SetField(string name, bool visible, bool required, bool readOnly, int? order)
     {
-        ArgumentException.ThrowIfNullOrWhiteSpace(name);
         var field = new FieldMetadata(name, visible, required, readOnly, groups.ToArray(), inAdvancedSection, order);
         var index = fields.FindIndex(f => f.Name == name);
         if (index >= 0)
@@ -213,12 +205,9 @@ public class FormMetadataBuilder<T> : BaseFormMetadataBuilder
 
     private static string GetMemberName<TP>(Expression<Func<T, TP>> property)
     {
-        ArgumentNullException.ThrowIfNull(property);
         var body = property.Body is UnaryExpression { NodeType: ExpressionType.Convert or ExpressionType.ConvertChecked } unary
             ? unary.Operand
             : property.Body;
-        return body is MemberExpression { Member: PropertyInfo or FieldInfo } member
-            ? member.Member.Name
-            : throw new ArgumentException($"Expression '{property}' does not select a member of '{typeof(T).Name}'.", nameof(property));
+        return ((MemberExpression)body).Member.Name;
     }
 }
