@@ -65,16 +65,27 @@ public class HostingEndpointsTests
     }
 
     [Fact]
-    public async Task Identity_settings_without_authority_answer_the_json_error()
+    public async Task Identity_settings_without_authority_answer_the_json_error_and_log_it()
     {
         await using var host = await Em2sTestHost.StartAsync("--Identity:Authority=");
-
-        var response = await host.GetAsync("api/em2s.platform/identitysettings");
+        var console = Console.Out;
+        using var log = new StringWriter();
+        Console.SetOut(log);
+        HttpResponseMessage response;
+        try
+        {
+            response = await host.GetAsync("api/em2s.platform/identitysettings");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
 
         Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         using var error = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
         Assert.Contains("Authority", error.RootElement.GetProperty("error").GetString());
         Assert.Equal("--", error.RootElement.GetProperty("detail").GetString());
+        Assert.Contains("Error logged from the Exception handler", log.ToString());
     }
 
     [Fact]

@@ -88,7 +88,6 @@ using Lordetro.Em2s.Identity;
 using SerilogTraceListener;
 using FeatureManagementConstants = FendaVia.Em2s.FeatureManagementConstants;
 using IServiceProvider = System.IServiceProvider;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
 using IRabbitMqBusFactoryConfigurator = MassTransit.IRabbitMqBusFactoryConfigurator;
 
 namespace Lordetro.Em2s.Application.Foundation
@@ -226,7 +225,7 @@ namespace Lordetro.Em2s.Application.Foundation
         {
             app.UseExceptionHandler(a => a.Run(async context =>
             {
-                var logger = app.ApplicationServices.GetService<ILogger>();
+                var logger = app.ApplicationServices.GetService<ILogger<Em2sStartup>>();
                 var exception = context.Features.Get<IExceptionHandlerPathFeature>().Error;
                 logger?.LogError(exception, "Error logged from the Exception handler");
 
