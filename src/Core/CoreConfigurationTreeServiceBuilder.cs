@@ -53,7 +53,7 @@ namespace Lordetro.Em2s.Application.Foundation.Core
             {
                 var publishersEntityListNode = EntityContainerNode.Create<TimeSeriesPublisherBase>()
                .WithDisplayName(LocalizableString.FromResource(() => FoundationResources.LabelPublishers))
-               .WithName($"Data publishers")
+               .WithName("Data publishers")
                .Build();
 
                 service.AddNode(publishersEntityListNode);

@@ -8,7 +8,7 @@ namespace Lordetro.Em2s.Application.Foundation.Hosting
     [Route("api/em2s.platform/[controller]")]
     [ApiController]
     [AllowAnonymous]
-    [ApiExplorerSettings(GroupName = "em2s.identity-settings.v1")]
+    [ApiExplorerSettings(GroupName = ApiGroupNames.IdentitySettingsV1)]
     public class IdentitySettingsController : ControllerBase
     {
         private readonly IdentityServerResourceOptions identityServerResourceOptions;

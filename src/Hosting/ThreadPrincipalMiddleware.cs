@@ -1,4 +1,3 @@
-using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
@@ -16,7 +15,7 @@ namespace Lordetro.Em2s.Application.Foundation.Hosting
 
         public Task InvokeAsync(HttpContext context)
         {
-            Thread.CurrentPrincipal = (IPrincipal)context.User;
+            Thread.CurrentPrincipal = context.User;
             return next.Invoke(context);
         }
     }

@@ -19,7 +19,7 @@ public class RuntimeHealthChecker
     {
         if (runtime.Status == RuntimeStatus.Faulted)
         {
-            context.Response.StatusCode = 500;
+            context.Response.StatusCode = StatusCodes.Status500InternalServerError;
             await context.Response.WriteAsync("Runtime is faulted.");
 
             return;
@@ -27,7 +27,7 @@ public class RuntimeHealthChecker
 
         if (runtime.Status != RuntimeStatus.Started && runtime.Status != RuntimeStatus.Stopped)
         {
-            context.Response.StatusCode = 503;
+            context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
             await context.Response.WriteAsync(
                 "Runtime not started. Please try again in a few moment.");
 

@@ -30,6 +30,7 @@ using Lordetro.Em2s.Application.Foundation.Authorization;
 using Lordetro.Em2s.Application.Foundation.Compute;
 using Lordetro.Em2s.Application.Foundation.Configuration;
 using Lordetro.Em2s.Application.Foundation.Core.Configuration;
+using Lordetro.Em2s.Application.Foundation.Hosting;
 using Lordetro.Em2s.Application.Foundation.Infrastructure;
 using Lordetro.Em2s.Application.Foundation.Runtime;
 using Lordetro.Em2s.Application.Foundation.Tasks;
@@ -216,7 +217,7 @@ internal class CoreModule(): ModuleBase
 	           {
 		           openApiOptions.AddScopedOpenApiDocument<WebApiModule>(apiGroupName: "em2s.configuration.v1",
 			           title: "EM2S Configuration");
-		           openApiOptions.AddScopedOpenApiDocument<WebApiModule>(apiGroupName: "em2s.identity-settings.v1",
+		           openApiOptions.AddScopedOpenApiDocument<WebApiModule>(apiGroupName: ApiGroupNames.IdentitySettingsV1,
 			           title: "EM2S Application (Identity Settings)");
 		           openApiOptions.AddScopedOpenApiPublicDocument<WebApiModule>(apiGroupName: "public.configuration.v1",
 			           title: "EM2S Configuration Public API");
@@ -319,9 +320,9 @@ internal class CoreModule(): ModuleBase
     protected override void OnPreConfigurePipeline(IApplicationBuilder applicationBuilder)
 	{
 		base.OnPreConfigurePipeline(applicationBuilder);
-        applicationBuilder.RegisterIconCssClass<TimeSeriesBase>("far fa-chart-line");
-        applicationBuilder.RegisterIconCssClass<SystemTimeZone>("far fa-globe");
-        applicationBuilder.RegisterIconCssClass<DataConnector>("far fa-link");
+        applicationBuilder.RegisterIconCssClass<TimeSeriesBase>(CoreEntitiesIcons.TimeSeriesIcon);
+        applicationBuilder.RegisterIconCssClass<SystemTimeZone>(CoreEntitiesIcons.SystemTimeZoneIcon);
+        applicationBuilder.RegisterIconCssClass<DataConnector>(CoreEntitiesIcons.DataConnectorIcon);
     }
 
 	protected override void OnConfigurePipeline(ApplicationPipelineConfigurationContext context)

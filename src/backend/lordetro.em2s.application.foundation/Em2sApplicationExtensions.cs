@@ -38,7 +38,6 @@ using Microsoft.Extensions.Http.Resilience;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.FeatureManagement;
-using NetTopologySuite.IO;
 using NSwag.AspNetCore;
 using Polly;
 using Serilog;
@@ -70,6 +69,7 @@ using Lordetro.Em2s.Application.Authorization;
 using Lordetro.Em2s.Application.Foundation.Alarms;
 using Lordetro.Em2s.Application.Foundation.Authorization;
 using Lordetro.Em2s.Application.Foundation.Configuration;
+using Lordetro.Em2s.Application.Foundation.Core;
 using Lordetro.Em2s.Application.Foundation.Hierarchy;
 using Lordetro.Em2s.Application.Foundation.Hosting;
 using Lordetro.Em2s.Application.Foundation.Infrastructure;
@@ -359,19 +359,6 @@ namespace Lordetro.Em2s.Application.Foundation
             }
 
             return app;
-        }
-
-        sealed class NetTopologySuiteTextGeometryServices : ITextGeometryServices
-        {
-            public ITextGeometryReader CreateReader()
-            {
-                return new TextGeometryReader(new WKTReader());
-            }
-
-            public ITextGeometryWriter CreateWriter()
-            {
-                return new TextGeometryWriter(new WKTWriter());
-            }
         }
 
         class OpenApiPublicDocumentMiddleware : NSwag.AspNetCore.Middlewares.OpenApiDocumentMiddleware
