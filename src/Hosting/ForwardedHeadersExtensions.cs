@@ -51,8 +51,8 @@ namespace Lordetro.Em2s.Application.Foundation.Hosting
 
                     foreach (var network in knownNetworks)
                     {
-                        var longNetwork = network.Split('/');
-                        if (longNetwork.Length == 2 && IPAddress.TryParse(longNetwork[0], out IPAddress address) && int.TryParse(longNetwork[1], out int prefixLength))
+                        var networkParts = network.Split('/');
+                        if (networkParts.Length == 2 && IPAddress.TryParse(networkParts[0], out IPAddress address) && int.TryParse(networkParts[1], out int prefixLength))
                         {
                             options.KnownNetworks.Add(new Microsoft.AspNetCore.HttpOverrides.IPNetwork(address, prefixLength));
                         }

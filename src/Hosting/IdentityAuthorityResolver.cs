@@ -26,16 +26,16 @@ namespace Lordetro.Em2s.Application.Foundation.Hosting
             return _identityServerResourceOptions.Authority!;
         }
 
-        private static bool IsUriMatching(Uri trimmedRequestUri, MappedAuthority u)
+        private static bool IsUriMatching(Uri requestUri, MappedAuthority u)
         {
-            return Uri.Compare(trimmedRequestUri, u.Origin, UriComponents.Scheme | UriComponents.Host | UriComponents.StrongPort, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0;
+            return Uri.Compare(requestUri, u.Origin, UriComponents.Scheme | UriComponents.Host | UriComponents.StrongPort, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
         private bool TryGetAuthority(HttpRequest request, out Uri? authority)
         {
-            var trimmedRequestUri = new Uri(request.GetDisplayUrl());
+            var requestUri = new Uri(request.GetDisplayUrl());
             var mapping = _mappedAuthoritySettings.Value.MappedAuthorities
-                .FirstOrDefault(u => IsUriMatching(trimmedRequestUri, u));
+                .FirstOrDefault(u => IsUriMatching(requestUri, u));
             if (mapping == null)
             {
                 authority = null;

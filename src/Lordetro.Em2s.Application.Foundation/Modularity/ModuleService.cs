@@ -49,8 +49,8 @@ internal class ModuleService : IModuleService
 
         foreach (var module in modules)
         {
-            var founded = module.Type.GetCustomAttribute<IgnoreLicenseCheckAttribute>();
-            if (founded is not null)
+            var ignoreLicenseCheckAttribute = module.Type.GetCustomAttribute<IgnoreLicenseCheckAttribute>();
+            if (ignoreLicenseCheckAttribute is not null)
             {
                 module.IgnoreLicenseCheck = true;
             }
@@ -85,19 +85,19 @@ internal class ModuleService : IModuleService
 
     private List<Type> GetDependentModules(Type moduleType)
     {
-        var foundedModules = new List<Type>();
+        var foundModules = new List<Type>();
 
         var dependentModules = moduleType.GetCustomAttributes<ModuleDependencyAttribute>()
             .Select(m => m.ModuleType)
             .ToList();
-        foundedModules.AddRange(dependentModules);
+        foundModules.AddRange(dependentModules);
 
         foreach (Type dependentModuleType in dependentModules)
         {
-            foundedModules.AddRange(GetDependentModules(dependentModuleType));
+            foundModules.AddRange(GetDependentModules(dependentModuleType));
         }
 
-        return foundedModules;
+        return foundModules;
     }
 
     private ModuleDescriptor CreateModuleDescriptor(ModuleDefinition m)

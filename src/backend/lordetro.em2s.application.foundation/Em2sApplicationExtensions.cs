@@ -317,16 +317,16 @@ namespace Lordetro.Em2s.Application.Foundation
             if (configure != null)
                 configure(settings);
 
-            var middlewareType = typeof(Microsoft.AspNetCore.Builder.NSwagApplicationBuilderExtensions).Assembly.GetType("NSwag.AspNetCore.Middlewares.RedirectToIndexMiddleware");
-            if (middlewareType == null)
+            var redirectToIndexMiddlewareType = typeof(Microsoft.AspNetCore.Builder.NSwagApplicationBuilderExtensions).Assembly.GetType("NSwag.AspNetCore.Middlewares.RedirectToIndexMiddleware");
+            if (redirectToIndexMiddlewareType == null)
                 throw new NotSupportedException("Cannot found type NSwag.AspNetCore.Middlewares.RedirectToIndexMiddleware. Please go and see recent updates of https://github.com/RicoSuter/NSwag/tree/a099ebc0f032d98cf52de3cb4720475790c83a0f/src/NSwag.AspNetCore/Middlewares to update code");
 
-            var middlewareType2 = typeof(Microsoft.AspNetCore.Builder.NSwagApplicationBuilderExtensions).Assembly.GetType("NSwag.AspNetCore.Middlewares.SwaggerUiIndexMiddleware");
-            if (middlewareType2 == null)
+            var swaggerUiIndexMiddlewareType = typeof(Microsoft.AspNetCore.Builder.NSwagApplicationBuilderExtensions).Assembly.GetType("NSwag.AspNetCore.Middlewares.SwaggerUiIndexMiddleware");
+            if (swaggerUiIndexMiddlewareType == null)
                 throw new NotSupportedException("Cannot found type NSwag.AspNetCore.Middlewares.SwaggerUiIndexMiddleware. Please go and see recent updates of https://github.com/RicoSuter/NSwag/tree/a099ebc0f032d98cf52de3cb4720475790c83a0f/src/NSwag.AspNetCore/Middlewares to update code");
 
-            app.UseMiddleware(middlewareType, new object[] { SwaggerUiPath, string.Empty, settings.TransformToExternalPath });
-            app.UseMiddleware(middlewareType2, new object[] { SwaggerUiPath + "/index.html", settings, "NSwag.AspNetCore.SwaggerUi.index.html" });
+            app.UseMiddleware(redirectToIndexMiddlewareType, new object[] { SwaggerUiPath, string.Empty, settings.TransformToExternalPath });
+            app.UseMiddleware(swaggerUiIndexMiddlewareType, new object[] { SwaggerUiPath + "/index.html", settings, "NSwag.AspNetCore.SwaggerUi.index.html" });
 
             var options = new FileServerOptions
             {
@@ -479,9 +479,9 @@ namespace Lordetro.Em2s.Application.Foundation
 
 
 
-            var sendActions = initializationContext.RuntimeOptions
+            var postConfigureServicesActions = initializationContext.RuntimeOptions
                 .PostConfigureServicesActions;
-            foreach (var action in sendActions)
+            foreach (var action in postConfigureServicesActions)
                 action(services);
             return services;
         }

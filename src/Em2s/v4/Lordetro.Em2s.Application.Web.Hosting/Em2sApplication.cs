@@ -230,10 +230,10 @@ public static class Em2sApplication
 
     private static void SetConsoleTitle(IHost host)
     {
-        var em2SApplicationOptions = host.Services.GetRequiredService<Em2sRuntimeConfiguration>();
+        var runtimeConfiguration = host.Services.GetRequiredService<Em2sRuntimeConfiguration>();
 
         var urls = host.Services.GetService<IConfiguration>()?.GetValue<string>("urls");
 
-        Console.Title = $"{em2SApplicationOptions.ApplicationName} @ {urls} | v{ApplicationVersionInfo.ProductVersionWithoutCommitId}";
+        Console.Title = $"{runtimeConfiguration.ApplicationName} @ {urls} | v{ApplicationVersionInfo.ProductVersionWithoutCommitId}";
     }
 }
