@@ -63,12 +63,14 @@ public class OutgoingHttpTests
     }
 
     [Fact]
-    public async Task The_url_prefix_serves_the_api_under_its_path_base()
+    public async Task The_url_prefix_serves_the_api_and_the_swagger_redirect_under_its_path_base()
     {
         await using var host = await Em2sTestHost.StartAsync("--Hosting:UrlPrefix=/em2s");
 
         var response = await host.GetAsync("em2s/api/em2s.platform/identitysettings");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var swagger = await host.GetAsync("em2s/swagger/unknown");
+        Assert.Equal("/em2s/swagger/index.html", swagger.RequestMessage.RequestUri.AbsolutePath);
     }
 }

@@ -280,7 +280,7 @@ namespace Lordetro.Em2s.Application.Foundation
         {
             endpoints.MapFallback("/swagger/{*all}", context =>
             {
-                context.Response.Redirect("/swagger");
+                context.Response.Redirect(context.Request.PathBase + "/swagger");
                 return Task.CompletedTask;
             });
 
